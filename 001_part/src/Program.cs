@@ -81,7 +81,7 @@ class Program
                     if (nbBytes == 4)
                     {
                         // get MAC
-                        MAC += string.Format("{0:X02}:{1:X02}:{2:X02}:", dataBuf[1], dataBuf[2], dataBuf[3]);
+                        MAC += string.Format("{0:X02}:{1:X02}:{2:X02}", dataBuf[1], dataBuf[2], dataBuf[3]);
 
                         // print
                         Console.WriteLine("\t\tMAC address :\t" + MAC);
